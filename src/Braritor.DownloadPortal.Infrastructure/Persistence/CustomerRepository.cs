@@ -62,15 +62,38 @@ namespace Braritor.DownloadPortal.Infrastructure.Persistence
             return await _appContext.Customers.Where(c => c.AccountNumber == accountNumber && c.IsDeleted == false).SingleOrDefaultAsync();
         }
 
-        public async Task<List<Customer>> GetDownloadsAsync(int customerId)
+        public async Task<List<Download>> GetDownloadsAsync(int customerId, int page, int pageSize)
         {
-            return await _appContext.Customers
+            var customers = await _appContext.Customers.AsNoTracking()
                 .Where(c => c.Id == customerId && c.IsDeleted == false && c.IsActive == true)
                 .Include(c => c.Subscriptions.Where(s => s.IsDeleted == false && s.IsActive == true && s.Product != null && s.Product.IsDeleted == false && s.Product.IsActive == true))
                     .ThenInclude(s => s.Product.ProductBuilds
                         .Where(b => b.IsDeleted == false && b.IsActive == true)
                         .OrderBy(b => b.ExpirationDate))
                 .ToListAsync();
+
+            // One download for each build loaded, in the query's order.
+            IEnumerable<Download> downloads = customers.SelectMany(c => c.Subscriptions).SelectMany(s => s.Product.ProductBuilds.Select(b => new Download
+            {
+                CustomerId = s.CustomerId,
+                SubscriptionId = s.Id,
+                ProductId = s.ProductId,
+                ProductBuildId = b.Id,
+                Code = s.Product.Code,
+                Name = s.Product.Name,
+                Version = b.Version,
+                Description = b.Description,
+                ExpirationDate = b.ExpirationDate,
+                DownloadLink = b.DownloadLink,
+                FileName = b.FileName,
+                FileSize = b.FileSize,
+                FileContentType = b.FileContentType
+            }));
+            if (page != -1)
+                downloads = downloads.Skip((page - 1) * pageSize);
+            if (pageSize != -1)
+                downloads = downloads.Take(pageSize);
+            return downloads.ToList();
         }
 
     }
