@@ -5,6 +5,27 @@ namespace Braritor.DownloadPortal.Infrastructure.Tests;
 public class CustomerTests
 {
    [Fact]
+   public async Task CustomersAreCreatedFoundListedSearchedUpdatedAndDeleted()
+   {
+      using var portal = new Portal();
+      var b = await portal.AddCustomerAsync("B-2");
+      var a = await portal.AddCustomerAsync("A-1");
+      await portal.AddCustomerAsync("C-3");
+
+      Assert.Equal("A-1", (await portal.Customers.GetCustomerByIdAsync(a.Id)).AccountNumber);
+      Assert.Equal(new[] { "B-2" }, (await portal.Customers.GetCustomersAsync(2, 1)).Select(c => c.AccountNumber));
+      Assert.Equal(new[] { b.Id }, portal.Customers.Search(c => c.AccountNumber == "B-2").Select(c => c.Id));
+
+      Assert.True((await portal.Customers.UpdateCustomerAsync(a, new Customer { Name = "Renamed", AccountNumber = "A-9", IsActive = false })).Succeeded);
+      portal.Context.ChangeTracker.Clear();
+      var updated = await portal.Customers.GetCustomerByIdAsync(a.Id);
+      Assert.Equal(("Renamed", "A-9", false), (updated.Name, updated.AccountNumber, updated.IsActive));
+
+      Assert.True((await portal.Customers.DeleteCustomerAsync(updated)).Succeeded);
+      Assert.Null(await portal.Customers.GetCustomerByIdAsync(a.Id));
+   }
+
+   [Fact]
    public async Task GetDownloadsListsTheActiveBuildsOfActiveSubscriptionsInExpirationOrderAndPaged()
    {
       using var portal = new Portal();

@@ -69,6 +69,13 @@ public sealed class Portal : IDisposable
       return subscription;
    }
 
+   public async Task<DownloadHistory> RecordAsync(Subscription subscription, ProductBuild build)
+   {
+      var history = new DownloadHistory { CustomerId = subscription.CustomerId, SubscriptionId = subscription.Id, ProductId = build.ProductId, ProductBuildId = build.Id };
+      Assert.True((await History.CreateDownloadHistoryAsync(history)).Succeeded);
+      return history;
+   }
+
    public void Dispose()
    {
       Context.Dispose();
