@@ -9,12 +9,12 @@ public abstract class BaseService
    protected ILogger _logger;
    protected IHttpContextAccessor _httpAccessor;
 
-   protected void LoginInfo(string message)
+   protected void LogInfo(string message)
    {
       _logger.LogInformation(message);
    }
 
-   protected void LoginError(string message)
+   protected void LogError(string message)
    {
       _logger.LogError(message);
    }
