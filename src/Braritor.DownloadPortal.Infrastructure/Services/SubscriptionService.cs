@@ -61,14 +61,12 @@ namespace Braritor.DownloadPortal.Infrastructure.Services
 
         public async Task<Subscription> GetSubscriptionByIdAsync(int id)
         {
-            var dbSubs = await _unitOfWork.Subscriptions.GetSubscriptionByIdAsync(id);
-            return dbSubs;
+            return await _unitOfWork.Subscriptions.GetSubscriptionByIdAsync(id);
         }
 
         public async Task<Subscription> GetSubscriptionIncludeParentsByIdAsync(int id)
         {
-            var dbSubs = await _unitOfWork.Subscriptions.GetSubscriptionIncludeParentsByIdAsync(id);
-            return dbSubs;
+            return await _unitOfWork.Subscriptions.GetSubscriptionIncludeParentsByIdAsync(id);
         }
 
         public async Task<(bool Succeeded, string[] Errors)> UpdateSubscriptionAsync(Subscription subscriptionInDb, Subscription subscriptionFromUser)
